@@ -129,13 +129,12 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             channelFiles = channelProcessor.GetListElementFileList();
 
             // Create object with all needed container information
-            XElement containerListViewDataNode = CreateListContainerXml(containerId);
+            XElement containerListViewDataNode = CreateListContainerXml(containerId, channelFiles);
 
             // Infuse List file object into the XSLT for container list view generation
             outputFile = "list_view_" + containerId + ".xhtml";
 
-            // The list page gets only the container index. The list element file list above is
-            // fetched but not passed to the stylesheet.
+            // The list page gets the container index and the list element files, in list order.
             XslTransform.TransformXElement(
                 Path.Combine(SourcePath, "xsl", "list_view.xsl"),
                 containerListViewDataNode,
@@ -259,9 +258,16 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             return containerTemplate;
         }
 
-        private XElement CreateListContainerXml(string containerId)
+        private XElement CreateListContainerXml(string containerId, List<string> channelFiles)
         {
-            return _configProcessor.GetContainerIndexOnly(containerId);
+            XElement containerTemplate = _configProcessor.GetContainerIndexOnly(containerId);
+
+            for (int i = 0; i < channelFiles.Count; i++)
+            {
+                containerTemplate.Add(new XElement("ListElement", new XAttribute("id", i), new XAttribute("Filename", channelFiles[i])));
+            }
+
+            return containerTemplate;
         }
 
         /// <summary>
@@ -289,9 +295,8 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             }
 
             containerTemplate.Add(new XAttribute("ElementCount", channelFiles.Count));
-            // This is integer division, so 13 files give 2 pages, although the tiles reach slide
-            // 2, which is a third page. Exactly 6 files give 1 page.
-            containerTemplate.Add(new XAttribute("PageCount", channelFiles.Count / 6));
+            // Rounded up, so 13 files give 3 pages (slides 0 to 2). Exactly 6 files give 1 page.
+            containerTemplate.Add(new XAttribute("PageCount", (channelFiles.Count + 5) / 6));
 
             return containerTemplate;
         }

@@ -50,7 +50,8 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             Default,
             TastsensorX,
-            DCS
+            DCS,
+            KNX_TPUART_30
         }
 
         #region Properties

@@ -147,7 +147,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                     // channels that do not fit lose their TopView flag.
                     var updatechannel = new XElement(topviewChannels[i]);
                     var channelIndex = updatechannel.Attribute("Index").Value;
-                    var containerIndex = updatechannel.Attribute("containerIndex").Value;
+                    var containerIndex = updatechannel.Attribute("ContainerIndex").Value;
 
                     // The index becomes "container-channel", for example container 2, channel 5
                     // gives "2-5", which is the form GetTopViewIndex also uses.
