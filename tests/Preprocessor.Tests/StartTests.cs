@@ -19,7 +19,7 @@ namespace Preprocessor.Tests
             string templates = Path.Combine(output, "templates");
             string[] pages =
             {
-                "tile_view_top", "detail_view_top", "list_view_top", "tile_view_1", "detail_view_1", "list_view_1", "tile_view_2", "list_view_2",
+                "tile_view_top", "detail_view_top", "list_view_top", "tile_view_1", "detail_view_1", "list_view_1", "tile_view_2", "detail_view_2", "list_view_2",
                 "container_detail_1", "container_tile_1", "tks_view", "weather_view", "rtc_modes", "keyboard/keyboard_de", "popup", "statusbar/statusbar",
                 "overlays/black_transition", "overlays/overlay", "overlays/primary_function_1_1", "settings/menuPage_2", "settings/settings"
             };
