@@ -130,7 +130,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             }
         }
 
-        internal bool IsEnabled(string elementName, XElement channel)
+        internal static bool IsEnabled(string elementName, XElement channel)
         {
             var xElement = channel.Element(elementName);
             if (xElement != null)

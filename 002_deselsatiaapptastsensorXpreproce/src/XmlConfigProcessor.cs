@@ -101,7 +101,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         public IEnumerable<XElement> GetPrimaryFunctionChannels()
         {
             return ProjectChannels()
-                .Where(c => c.Element("PrimaryFunction") != null && ((string) c.Element("PrimaryFunction").Attribute("Enable") ?? "").ToLower() == "true")
+                .Where(c => AbstractSvpProcessor.IsEnabled("PrimaryFunction", c))
                 .Select(c => new XElement(c))
                 .ToList();
         }
