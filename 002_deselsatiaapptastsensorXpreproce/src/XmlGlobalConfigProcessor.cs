@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using log4net;
 
 namespace de.selsatia.app.tastsensorX.preprocessors.svp
@@ -18,8 +19,9 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             try
             {
-                // Any failure below, including malformed JSON, falls through to the built-in
-                // defaults, so the constructor never throws for a bad file.
+                // Any failure below, including malformed JSON or a document that is not an object,
+                // falls through to the built-in defaults, so the constructor never throws for a bad
+                // file.
                 if(configFile == null ||  !File.Exists(configFile))
                     throw new Exception("Global config does not exist.");
 
@@ -30,6 +32,8 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                     throw new Exception("Global config is empty.");
 
                 _config = JsonConvert.DeserializeObject(str);
+                if (!(_config is JObject))
+                    throw new Exception("Global config is not an object.");
             }
             catch (Exception ex)
             {
@@ -65,8 +69,8 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             try
             {
-                // A missing key or a non-object document throws here; the catch keeps the preset
-                // "de".
+                // A missing key keeps the preset "de"; a value that cannot be read throws here and the
+                // catch keeps it too.
                 if ((_config["selectedLanguage"] != null))
                     _currentLanguage = _config["selectedLanguage"].Value;
             }

@@ -57,6 +57,9 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             // Snapshot of the containers before sorting; the lookups below search this list, not
             // the rebuilt output.
             _listOfUnSortedContainer = _containers.Elements("Container").ToList();
+            // A fresh list each call, since the last one now stands in the document as home's
+            // Channels.
+            _rootElement = new XElement("Channels");
 
             // Get the TopView which is called "home"
             XElement home = GetContainerIndex("top");

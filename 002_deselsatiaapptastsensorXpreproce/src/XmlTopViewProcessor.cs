@@ -31,7 +31,8 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             // Clearing the channels first makes repeated calls start from an empty home view.
             TopviewChannels.RemoveAll();
-            _topview.Add(TopviewChannels);
+            if (TopviewChannels.Parent == null)
+                _topview.Add(TopviewChannels);
 
             var worldElements = CreateWorldElements();
             var addetElements = AddTopviewElements(worldElements);
@@ -182,7 +183,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             newElement.Add(description);
 
             XElement functionFolderText = new XElement("FunctionFolderText");
-            functionFolderText.SetValue("{{lang-world-tile}}");
+            functionFolderText.SetValue(folderText);
             newElement.Add(functionFolderText);
 
             XElement functionSymbol = new XElement("FunctionSymbol");

@@ -53,7 +53,8 @@ namespace Preprocessor.Tests
             Assert.True(global.HasTksOnly());
             Assert.Equal("TKS", global.GetDeviceBaseConfigDescription());
 
-            foreach (string file in new[] { Path.Combine(_folder, "missing.json"), TestFiles.Write(_folder, "bad.json", "{ not json") })
+            foreach (string file in new[] { Path.Combine(_folder, "missing.json"), TestFiles.Write(_folder, "bad.json", "{ not json"),
+                TestFiles.Write(_folder, "blank.json", " \n"), TestFiles.Write(_folder, "array.json", "[\"en\"]") })
             {
                 var defaults = new XmlGlobalConfigProcessor(file);
                 Assert.Equal("de", defaults.CurrentLanguage);
@@ -97,7 +98,7 @@ namespace Preprocessor.Tests
             Swap((JArray) saved["containers"][0]["channels"], 0, 1);
             File.WriteAllText(json, saved.ToString());
             importer = new IndividualisationImporter(json);
-            new XmlSortDocument(config.ConfigDoc.Root).Sort(importer.getElements("topView"), importer.getElements("containers"));
+            sorter.Sort(importer.getElements("topView"), importer.getElements("containers"));
             Assert.Equal(new[] { "1", "rtr", "tks", "weather", "1-1" }, ChannelIndexes(config.GetContainer("top")));
             Assert.Equal(new[] { "2", "1", "3" }, ChannelIndexes(config.GetContainer("1")));
         }
