@@ -212,6 +212,7 @@ namespace SvgUtility
                 IList<string> nineSlicedPngCss = new List<string>();
                 IList<string> spriteFiles = new List<string>();
                 IList<string> repeatingBackgoundImagesCss = new List<string>();
+                bool allConverted = true;
                 foreach (var imageInfo in imageInfoList)
                 {
                     // Every entry needs "sourceFilename". Entries that get converted also need
@@ -222,10 +223,12 @@ namespace SvgUtility
                     {
                         // A pre-made "<source>.9.png" in the existing PNG folder takes priority.
                         // The source is then not converted, and only a border-image rule naming
-                        // that file is written. The match on the name is case-sensitive.
+                        // that file is written, a missing width or height counting as 0. The match
+                        // on the name is case-sensitive.
                         if (_existingPngs.Contains(s + ".9.png"))
                         {
-                            nineSlicedPngCss.Add(string.Format(".sprite_{2}x{3}_{0} {{border-image-source: url('../img/{1}.9.png')}}", s, s, imageInfo["width"], imageInfo["height"]));
+                            nineSlicedPngCss.Add(string.Format(".sprite_{2}x{3}_{0} {{border-image-source: url('../img/{1}.9.png')}}", s, s,
+                                imageInfo.ContainsKey("width") ? imageInfo["width"] : "0", imageInfo.ContainsKey("height") ? imageInfo["height"] : "0"));
                         }
                         else
                         {
@@ -233,7 +236,13 @@ namespace SvgUtility
                             // not the source name.
                             s = Path.GetFileNameWithoutExtension(imageInfo["targetFilename"]);
 
-                            Convert(imageInfo);
+                            // A failed conversion leaves no target, so it gets no CSS rule and
+                            // is not packed, and ConvertAll answers false.
+                            if (!Convert(imageInfo))
+                            {
+                                allConverted = false;
+                                continue;
+                            }
 
                             // Only exact, case-sensitive "x", "y" or "no" gives the image its own
                             // CSS rule and keeps it out of the sprite sheet. Any other value, or
@@ -259,7 +268,7 @@ namespace SvgUtility
                 }
 
                 GenerateSprites(spriteFiles, nineSlicedPngCss, repeatingBackgoundImagesCss);
-                return true;
+                return allConverted;
             }
 
             return false;

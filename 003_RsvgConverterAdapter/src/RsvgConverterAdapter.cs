@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -12,9 +13,6 @@ namespace RsvgConverterAdapter
   {
     public RsvgConverterAdapter()
     {
-      // This sets the culture on the constructing thread only. With it, "12.5" parses with '.' as
-      // the decimal separator.
-      System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
     }
 
     #region implemented abstract members of AbstractSvgAdapter
@@ -60,11 +58,12 @@ namespace RsvgConverterAdapter
     private int GetSvgDimension(string dimension)
     {
       double svgRangeValue;
-      if (!double.TryParse(dimension, out svgRangeValue)) // try converting the naked value
+      // Sizes are parsed with '.' as the decimal separator, whatever the calling thread's culture.
+      if (!double.TryParse(dimension, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out svgRangeValue)) // try converting the naked value
       {
         if (dimension.EndsWith("px")) // the value is in pixels
         {
-          svgRangeValue = Convert.ToDouble(dimension.Remove(dimension.Length - 2)); // remove "px" at the end
+          svgRangeValue = Convert.ToDouble(dimension.Remove(dimension.Length - 2), CultureInfo.InvariantCulture); // remove "px" at the end
         }
         else
         {
@@ -99,15 +98,17 @@ namespace RsvgConverterAdapter
         start.CreateNoWindow = true;
         Log.Debug("SvgToPng - Calling external program: " + start.FileName + " " + start.Arguments);
         Process process = Process.Start(start);
-        process.WaitForExit();
+        // Both streams are read while the converter runs, so neither pipe can fill and stall it.
+        var error = process.StandardError.ReadToEndAsync();
         string result = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
         // ExitCode is only valid once the process has exited, so it is read after WaitForExit and
         // before Close releases the process.
         int exitcode = process.ExitCode;
         process.Close();
         if (exitcode != 0)
         {
-          Log.Error("SvgToPng - External program terminated with error: " + result);
+          Log.Error("SvgToPng - External program terminated with error: " + result + error.Result);
           return false;
         }
         Log.Debug("SvgToPng - External program terminated successfully: " + result);

@@ -134,13 +134,24 @@ namespace Preprocessor.Tests
         }
 
         [Fact]
-        public void ConvertAll_ReportsThePackersFailCode()
+        public void ConvertAll_LeavesOutFailedConversionsAndReportsThePackersFailCode()
         {
-            string target = TestFiles.Write(_folder, "broken.png", "not a png");
-            var entries = new List<IDictionary<string, string>> { Entry(Svg("broken.svg", "10mm", "10mm"), target) };
+            string img = Path.Combine(_folder, "img");
+            Directory.CreateDirectory(img);
+            var entries = new List<IDictionary<string, string>> { Entry(Svg("good.svg", "10", "10"), Path.Combine(img, "good.png")), Entry(Svg("broken.svg", "10mm", "10mm"), Path.Combine(img, "broken.png")) };
 
+            Assert.False(NewUtility().ConvertAll(entries));
+            string css = File.ReadAllText(Path.Combine(_folder, "css", "sprites.css"));
+            Assert.StartsWith(".sprite_good {", css);
+            Assert.DoesNotContain("broken", css);
+
+            entries = new List<IDictionary<string, string>> { Entry(Svg("a.svg", "10", "10"), Path.Combine(img, "a.png")), Entry(Svg("b.svg", "10", "10"), Path.Combine(img, "b.png")) };
+            foreach (var entry in entries)
+            {
+                entry["width"] = entry["height"] = "2100";
+            }
             var exception = Assert.Throws<Exception>(() => NewUtility().ConvertAll(entries));
-            Assert.Equal("Sprite image generation failed:FailedToLoadImage", exception.Message);
+            Assert.Equal("Sprite image generation failed:FailedToPackImage", exception.Message);
         }
     }
 }
