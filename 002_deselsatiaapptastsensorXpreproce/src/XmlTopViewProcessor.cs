@@ -32,7 +32,9 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             // Clearing the channels first makes repeated calls start from an empty home view.
             TopviewChannels.RemoveAll();
             if (TopviewChannels.Parent == null)
+            {
                 _topview.Add(TopviewChannels);
+            }
 
             var worldElements = CreateWorldElements();
             var addetElements = AddTopviewElements(worldElements);
