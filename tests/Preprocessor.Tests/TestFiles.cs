@@ -34,11 +34,11 @@ namespace Preprocessor.Tests
         private static string FindPreprocessorFolder()
         {
             var directory = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(directory.FullName, "002_deselsatiaapptastsensorXpreproce")))
+            while (!Directory.Exists(Path.Combine(directory.FullName, "de.selsatia.app.tastsensorX.preprocessors.svp")))
             {
                 directory = directory.Parent;
             }
-            return Path.Combine(directory.FullName, "002_deselsatiaapptastsensorXpreproce");
+            return Path.Combine(directory.FullName, "de.selsatia.app.tastsensorX.preprocessors.svp");
         }
     }
 }
