@@ -25,8 +25,6 @@ namespace SvgUtility
 
             if (existingPngPath != null)
             {
-                _existingPngPath = existingPngPath;
-                
                 // Only file names at the top level are recorded; subdirectories are not searched.
                 // A missing directory throws here.
                 string[] files = Directory.GetFiles(_existingPngPath);
@@ -211,30 +209,30 @@ namespace SvgUtility
             {
                 IList<string> nineSlicedPngCss = new List<string>();
                 IList<string> spriteFiles = new List<string>();
-                IList<string> repeatingBackgoundImagesCss = new List<string>();
+                IList<string> repeatingBackgroundImagesCss = new List<string>();
                 bool allConverted = true;
                 foreach (var imageInfo in imageInfoList)
                 {
                     // Every entry needs "sourceFilename". Entries that get converted also need
                     // "targetFilename", or the lookup throws.
-                    var s = Path.GetFileNameWithoutExtension(imageInfo["sourceFilename"]);
+                    var imageName = Path.GetFileNameWithoutExtension(imageInfo["sourceFilename"]);
 
-                    if (s != null)
+                    if (imageName != null)
                     {
                         // A pre-made "<source>.9.png" in the existing PNG folder takes priority.
                         // The source is then not converted, and only a border-image rule naming
                         // that file is written, a missing width or height counting as 0. The match
                         // on the name is case-sensitive.
-                        if (_existingPngs.Contains(s + ".9.png"))
+                        if (_existingPngs.Contains(imageName + ".9.png"))
                         {
-                            nineSlicedPngCss.Add(string.Format(".sprite_{2}x{3}_{0} {{border-image-source: url('../img/{1}.9.png')}}", s, s,
+                            nineSlicedPngCss.Add(string.Format(".sprite_{2}x{3}_{0} {{border-image-source: url('../img/{1}.9.png')}}", imageName, imageName,
                                 imageInfo.ContainsKey("width") ? imageInfo["width"] : "0", imageInfo.ContainsKey("height") ? imageInfo["height"] : "0"));
                         }
                         else
                         {
                             // From here on, the CSS class name and file come from the target name,
                             // not the source name.
-                            s = Path.GetFileNameWithoutExtension(imageInfo["targetFilename"]);
+                            imageName = Path.GetFileNameWithoutExtension(imageInfo["targetFilename"]);
 
                             // A failed conversion leaves no target, so it gets no CSS rule and
                             // is not packed, and ConvertAll answers false.
@@ -249,15 +247,15 @@ namespace SvgUtility
                             // none, sends it to the packer.
                             if (imageInfo.ContainsKey("repeating") && !string.IsNullOrEmpty(imageInfo["repeating"]) && imageInfo["repeating"].Equals("x"))
                             {
-                                repeatingBackgoundImagesCss.Add(string.Format(".sprite_{0} {{background-image: url('../img/{0}.png'); background-repeat: repeat-x;}}", s));
+                                repeatingBackgroundImagesCss.Add(string.Format(".sprite_{0} {{background-image: url('../img/{0}.png'); background-repeat: repeat-x;}}", imageName));
                             }
                             else if (imageInfo.ContainsKey("repeating") && !string.IsNullOrEmpty(imageInfo["repeating"]) && imageInfo["repeating"].Equals("y"))
                             {
-                                repeatingBackgoundImagesCss.Add(string.Format(".sprite_{0} {{background-image: url('../img/{0}.png'); background-repeat: repeat-y;}}", s));
+                                repeatingBackgroundImagesCss.Add(string.Format(".sprite_{0} {{background-image: url('../img/{0}.png'); background-repeat: repeat-y;}}", imageName));
                             }
                             else if (imageInfo.ContainsKey("repeating") && !string.IsNullOrEmpty(imageInfo["repeating"]) && imageInfo["repeating"].Equals("no"))
                             {
-                                repeatingBackgoundImagesCss.Add(string.Format(".sprite_{0} {{background-image: url('../img/{0}.png');}}", s));
+                                repeatingBackgroundImagesCss.Add(string.Format(".sprite_{0} {{background-image: url('../img/{0}.png');}}", imageName));
                             }
                             else
                             {
@@ -267,19 +265,18 @@ namespace SvgUtility
                     }
                 }
 
-                GenerateSprites(spriteFiles, nineSlicedPngCss, repeatingBackgoundImagesCss);
+                GenerateSprites(spriteFiles, nineSlicedPngCss, repeatingBackgroundImagesCss);
                 return allConverted;
             }
 
             return false;
         }
 
-        internal void GenerateSprites(IList<string> spriteFiles, IEnumerable<string> nineSlicedPngCss, IEnumerable<string> repeatingBackgoundImagesCss)
+        internal void GenerateSprites(IList<string> spriteFiles, IEnumerable<string> nineSlicedPngCss, IEnumerable<string> repeatingBackgroundImagesCss)
         {
-            IImageExporter imageExporter = new PngImageExporter();
             // The file name given to the exporter must match the packed image name used below, or
             // the CSS points at the wrong file.
-            IMapExporter mapExporter = new CssMapExporter("sprites.png", nineSlicedPngCss, repeatingBackgoundImagesCss);
+            IMapExporter mapExporter = new CssMapExporter("sprites.png", nineSlicedPngCss, repeatingBackgroundImagesCss);
             ImagePacker packer = new ImagePacker();
 
             var rectangles = new Dictionary<string, Rectangle>();
@@ -481,7 +478,7 @@ namespace SvgUtility
 
         protected void DetermineTargetDimensions(string sourceFilename, ref TargetImageInfo targetImageInfo)
         {
-            var inkscapeImageInfo = GetImageSize(sourceFilename);
+            var sourceImageSize = GetImageSize(sourceFilename);
 
             // A zero or negative value means "unset". With both unset, the source's own size is
             // used.
@@ -494,18 +491,18 @@ namespace SvgUtility
             {
                 // For example, a 200x100 source asked for width 50 gives a factor of 0.25 and
                 // height 25. Math.Round rounds halves to even, so 12.5 becomes 12.
-                double scalingFactor = GetScalingFactor(inkscapeImageInfo.Width, targetImageInfo.Width);
+                double scalingFactor = GetScalingFactor(sourceImageSize.Width, targetImageInfo.Width);
                 targetImageInfo.Height =
-                    Convert.ToInt32(Math.Round(scalingFactor*Convert.ToDouble(inkscapeImageInfo.Height)));
+                    Convert.ToInt32(Math.Round(scalingFactor*Convert.ToDouble(sourceImageSize.Height)));
 
                 Log.Debug("SvgToPng - converting (scaled by width): " + sourceFilename + " width: " +
                               targetImageInfo.Width + " height: " + targetImageInfo.Height);
             }
             else if (targetImageInfo.Width <= 0 && targetImageInfo.Height > 0)
             {
-                double scalingFactor = GetScalingFactor(inkscapeImageInfo.Height, targetImageInfo.Height);
+                double scalingFactor = GetScalingFactor(sourceImageSize.Height, targetImageInfo.Height);
                 targetImageInfo.Width =
-                    Convert.ToInt32(Math.Round(scalingFactor*Convert.ToDouble(inkscapeImageInfo.Width)));
+                    Convert.ToInt32(Math.Round(scalingFactor*Convert.ToDouble(sourceImageSize.Width)));
 
                 Log.Debug("SvgToPng - converting (scaled by height): " + sourceFilename + " width: " +
                                 targetImageInfo.Width + " height: " + targetImageInfo.Height);
@@ -513,8 +510,8 @@ namespace SvgUtility
             else
             {
                 Log.Debug("SvgToPng - converting: " + sourceFilename);
-                targetImageInfo.Width = inkscapeImageInfo.Width;
-                targetImageInfo.Height = inkscapeImageInfo.Height;
+                targetImageInfo.Width = sourceImageSize.Width;
+                targetImageInfo.Height = sourceImageSize.Height;
             }
         }
     }

@@ -1,5 +1,5 @@
-// Stand-in for the sspack sprite sheet packer's exporters: the image exporter that writes the
-// packed sheet as PNG, and the map exporter interface that SvgUtility's CssMapExporter implements.
+// Stand-in for the sspack sprite sheet packer's exporters: the PNG exporter that writes the packed
+// sheet, and the map exporter interface that SvgUtility's CssMapExporter implements.
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -7,17 +7,12 @@ using SkiaSharp;
 
 namespace sspack
 {
-    public interface IImageExporter
-    {
-        void Save(string filename, SKBitmap image);
-    }
-
     public interface IMapExporter
     {
         void Save(string filename, Dictionary<string, Rectangle> map);
     }
 
-    public class PngImageExporter : IImageExporter
+    public class PngImageExporter
     {
         public void Save(string filename, SKBitmap image)
         {
