@@ -46,24 +46,24 @@ namespace RsvgConverterAdapter
           Log.Error("Svg size not defined: " + sourceFilename);
           throw new FormatException("Svg size not defined.");
         }
-        int svgRangeX = GetSvgDimension(node.Attributes["width"].Value); 
-        int svgRangeY = GetSvgDimension(node.Attributes["height"].Value);
+        int svgWidth = GetSvgDimension(node.Attributes["width"].Value); 
+        int svgHeight = GetSvgDimension(node.Attributes["height"].Value);
         // IMPORTANT apply any changes to the file BEFORE conversion to Png - otherwise changes are useless
         doc.Save(sourceFilename);
-        return new ImageSize(svgRangeX, svgRangeY);
+        return new ImageSize(svgWidth, svgHeight);
       }
     }
 
     // Determine the dimension from an svg dimension text. Only supports naked pixel values or pixel values marked as "px".
     private int GetSvgDimension(string dimension)
     {
-      double svgRangeValue;
+      double pixels;
       // Sizes are parsed with '.' as the decimal separator, whatever the calling thread's culture.
-      if (!double.TryParse(dimension, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out svgRangeValue)) // try converting the naked value
+      if (!double.TryParse(dimension, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out pixels)) // try converting the naked value
       {
         if (dimension.EndsWith("px")) // the value is in pixels
         {
-          svgRangeValue = Convert.ToDouble(dimension.Remove(dimension.Length - 2), CultureInfo.InvariantCulture); // remove "px" at the end
+          pixels = Convert.ToDouble(dimension.Remove(dimension.Length - 2), CultureInfo.InvariantCulture); // remove "px" at the end
         }
         else
         {
@@ -72,7 +72,7 @@ namespace RsvgConverterAdapter
       }
       // Convert.ToInt32 rounds half to even, so "100.5" gives 100 and "101.5" gives 102. Values
       // outside the int range throw OverflowException.
-      return Convert.ToInt32(svgRangeValue);
+      return Convert.ToInt32(pixels);
     }
 
     protected override bool WritePng(string sourceFilename, TargetImageInfo targetImageInfo)
