@@ -132,10 +132,10 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
 
         internal static bool IsEnabled(string elementName, XElement channel)
         {
-            var xElement = channel.Element(elementName);
-            if (xElement != null)
+            var element = channel.Element(elementName);
+            if (element != null)
             {
-                var enableAttribute = xElement.Attribute("Enable");
+                var enableAttribute = element.Attribute("Enable");
                 // The comparison ignores case, so "True" and "TRUE" also enable. A missing
                 // element, a missing attribute or any other value counts as disabled.
                 if (enableAttribute != null && enableAttribute.Value.ToLower().Equals("true"))

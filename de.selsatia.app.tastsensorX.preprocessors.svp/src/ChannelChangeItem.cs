@@ -27,7 +27,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         /// <summary>
         /// This is the stride per container in the timer count.
         /// </summary>
-        private readonly int TimerMagicNumber = 25;
+        private readonly int TimerStridePerContainer = 25;
 
         public ChannelChangeItem(int containerIndex, string index, ChannelChangeType type)
         {
@@ -60,7 +60,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             // For example, container 2, index "7" gives 2*25+7 = 57. The Index must parse as an
             // int, otherwise this throws.
-            get { return _containerIndex * this.TimerMagicNumber + int.Parse(_index); }
+            get { return _containerIndex * this.TimerStridePerContainer + int.Parse(_index); }
         }
 
         public void AddFlag(ChannelChangeType type)

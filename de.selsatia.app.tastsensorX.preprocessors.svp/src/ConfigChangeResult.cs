@@ -9,7 +9,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         /// Each channel, identified by its container and index, has at most one item. Repeated
         /// changes are merged into its flags.
         /// </summary>
-        private readonly List<ChannelChangeItem> _changedChanels = new List<ChannelChangeItem>();
+        private readonly List<ChannelChangeItem> _changedChannels = new List<ChannelChangeItem>();
 
         private bool rtcChanged;
         private bool containerIsChanged;
@@ -24,12 +24,12 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
 
         public List<ChannelChangeItem> ChannelsWithChangedTopView
         {
-            get { return _changedChanels.Where(c => c.IsTopViewChanged).ToList(); }
+            get { return _changedChannels.Where(c => c.IsTopViewChanged).ToList(); }
         }
 
         public bool HasChannelsChanged
         {
-            get { return this._changedChanels.Count > 0; }
+            get { return this._changedChannels.Count > 0; }
         }
 
         public bool HasRtcChanged
@@ -80,7 +80,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         /// <param name="type">cause of the change.</param>
         public void Add(int containerIndex, string index, ChannelChangeType type)
         {
-            var change = _changedChanels.Where(c => c.Is(containerIndex, index)).ToList();
+            var change = _changedChannels.Where(c => c.Is(containerIndex, index)).ToList();
 
             if (change.Any())
             {
@@ -88,7 +88,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             }
             else
             {
-                _changedChanels.Add(new ChannelChangeItem(containerIndex, index, type));
+                _changedChannels.Add(new ChannelChangeItem(containerIndex, index, type));
             }
 
             // Only a single Deleted or Added value sets these flags. A combined value passed in
@@ -113,7 +113,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             // This matches any shared flag, so passing a combined value returns items that have
             // any of those flags. Passing None returns nothing.
-            return _changedChanels.Where(c => (type & c.Type) != 0).ToList();
+            return _changedChannels.Where(c => (type & c.Type) != 0).ToList();
         }
 
         /// <summary>

@@ -107,8 +107,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         public IEnumerable<XElement> getElements(string tagName)
         {
             // Throws if nothing was imported; check DataAvailable first.
-            var response = from containerNodes in ImportedXDocument.Descendants(tagName) select containerNodes;
-            return response;
+            return from element in ImportedXDocument.Descendants(tagName) select element;
         }
     }
 }

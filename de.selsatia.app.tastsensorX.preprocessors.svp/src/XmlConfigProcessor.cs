@@ -115,7 +115,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         /// The marked channels in the document itself: the home view clears TopView on those that
         /// do not fit.
         /// </summary>
-        public IEnumerable<XElement> GetTopViewCannelsWithContainerIndex()
+        public IEnumerable<XElement> GetTopViewChannelsWithContainerIndex()
         {
             return ProjectChannels().Where(c => (string) c.Attribute("TopView") == "true").ToList();
         }

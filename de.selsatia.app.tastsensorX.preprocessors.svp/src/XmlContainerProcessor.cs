@@ -19,11 +19,6 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         private readonly XmlConfigProcessor _configProcessor;
 
         /// <summary>
-        /// Path XSLT imports relative to.
-        /// </summary>
-        private readonly string _workingPath;
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="XmlContainerProcessor" /> class.
         /// </summary>
         /// <param name="configProcessor">Parsed configuration containing Container.</param>
@@ -32,10 +27,9 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         public XmlContainerProcessor(XmlConfigProcessor configProcessor, string workingPath, string sourcePath)
             : base(workingPath, sourcePath)
         {
-            // The fields are assigned before the null check, so a failed check still throws before
-            // any method can use them.
+            // The field is assigned before the null check, so a failed check still throws before
+            // any method can use it.
             _configProcessor = configProcessor;
-            _workingPath = workingPath;
 
             if (configProcessor == null)
             {
@@ -75,9 +69,9 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             XElement channelNodesInContainer = _configProcessor.GetAllChannelNodesInContainer(containerId);
 
             // Process the Channels for tile and detail view
-            XmlChannelProcessor channelProcessor = new XmlChannelProcessor(channelNodesInContainer, containerId, _workingPath, SourcePath)
+            XmlChannelProcessor channelProcessor = new XmlChannelProcessor(channelNodesInContainer, containerId, WorkingPath, SourcePath)
             {
-                OutputDir = Path.Combine(_workingPath, "templates")
+                OutputDir = Path.Combine(WorkingPath, "templates")
             };
             // ProcessChannels must run before the tile, detail and list file lists are read,
             // because those lists come from this processor.
@@ -107,7 +101,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             XslTransform.TransformXElement(
                 Path.Combine(SourcePath, "xsl", "tile_view.xsl"),
                 containerTileViewDataNode,
-                Path.Combine(_workingPath, "templates", outputFile));
+                Path.Combine(WorkingPath, "templates", outputFile));
 
             // Get Detail file list
             channelFiles = channelProcessor.GetDetailFileList();
@@ -123,7 +117,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             XslTransform.TransformXElement(
                 Path.Combine(SourcePath, "xsl", "detail_view.xsl"),
                 containerDetailViewDataNode,
-                Path.Combine(_workingPath, "templates", outputFile));
+                Path.Combine(WorkingPath, "templates", outputFile));
 
             // Get List file list
             channelFiles = channelProcessor.GetListElementFileList();
@@ -138,7 +132,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             XslTransform.TransformXElement(
                 Path.Combine(SourcePath, "xsl", "list_view.xsl"),
                 containerListViewDataNode,
-                Path.Combine(_workingPath, "templates", outputFile));
+                Path.Combine(WorkingPath, "templates", outputFile));
 
             // Creates and outputs the Container detail view for the Container itself
             XElement containerXml = CreateContainerXElement(containerId);
@@ -152,7 +146,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                 XslTransform.TransformXElement(
                     Path.Combine(SourcePath, "xsl", "container_detail.xsl"),
                     containerXml,
-                    Path.Combine(_workingPath, "templates", outputFile));
+                    Path.Combine(WorkingPath, "templates", outputFile));
 
                 // Creates and outputs the Container tile view for the Container itself
                 XElement containerTileView = CreateTileContainerXElement(containerXml);
@@ -165,7 +159,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                 XslTransform.TransformXElement(
                     Path.Combine(SourcePath, "xsl", "tile", "container.xsl"),
                     containerTileView,
-                    Path.Combine(_workingPath, "templates", outputFile));
+                    Path.Combine(WorkingPath, "templates", outputFile));
             }
         }
 

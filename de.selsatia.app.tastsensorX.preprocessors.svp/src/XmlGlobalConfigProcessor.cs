@@ -25,13 +25,13 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                 if(configFile == null ||  !File.Exists(configFile))
                     throw new Exception("Global config does not exist.");
 
-                var str = File.ReadAllText(configFile);
+                var json = File.ReadAllText(configFile);
 
 
-                if (string.IsNullOrEmpty(str))
+                if (string.IsNullOrEmpty(json))
                     throw new Exception("Global config is empty.");
 
-                _config = JsonConvert.DeserializeObject(str);
+                _config = JsonConvert.DeserializeObject(json);
                 if (!(_config is JObject))
                     throw new Exception("Global config is not an object.");
             }

@@ -24,7 +24,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
 
             // At least one keyboard template is required, and the check runs before the output
             // folder is created.
-            if (templates.ToList().Count() == 0)
+            if (templates.Count() == 0)
             {
                 throw new FileNotFoundException("No keyboard layout xsl template found!");
             }
@@ -37,8 +37,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             // add templates
             foreach (var template in templates)
             {
-                // FullName is already absolute, so Path.Combine returns it unchanged.
-                XslKeyboardTemplates.Add(Path.Combine(sourcePath, "xsl", template.FullName));
+                XslKeyboardTemplates.Add(template.FullName);
             }
 
         }

@@ -137,7 +137,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             var deleteList = new List<string>();
 
             var configType = this.ConfigProcessor.GlobalConfigProcessor.GetDeviceBaseConfiguration();
-            if (configType != XmlGlobalConfigProcessor.DeviceBaseConfiguration.TastsensorX && (!(configType == XmlGlobalConfigProcessor.DeviceBaseConfiguration.KNX_TPUART_30)))
+            if (configType != XmlGlobalConfigProcessor.DeviceBaseConfiguration.TastsensorX && configType != XmlGlobalConfigProcessor.DeviceBaseConfiguration.KNX_TPUART_30)
                 deleteList.Add("KNX");
             if (configType == XmlGlobalConfigProcessor.DeviceBaseConfiguration.DCS &&
                 !ConfigProcessor.GlobalConfigProcessor.HasWeatherStation())
@@ -149,8 +149,8 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                 {
                     // One disabled entry is enough to hide calibration, even when others are
                     // enabled.
-                    IEnumerable<XElement> xelements = elements.Where(ele => (String)ele.Attribute("Enable") == "false");
-                    if (xelements.Any())
+                    IEnumerable<XElement> disabledElements = elements.Where(ele => (String)ele.Attribute("Enable") == "false");
+                    if (disabledElements.Any())
                         deleteList.Add("CalibrateRoomTemperature");
                 }
                 else
@@ -162,13 +162,13 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
 
         internal void FilterMenuElements(List<String> filterValues)
         {
-            IEnumerable<XElement> enumerable = from menu in this.MenuConfig.XPathSelectElements("//menu | //menuItem")
-                                               where menu.Attribute("filterValue") != null && filterValues.Contains(menu.Attribute("filterValue").Value)
-                                               select menu;
-            foreach (XElement ele in enumerable)
+            IEnumerable<XElement> filteredMenus = from menu in this.MenuConfig.XPathSelectElements("//menu | //menuItem")
+                                                  where menu.Attribute("filterValue") != null && filterValues.Contains(menu.Attribute("filterValue").Value)
+                                                  select menu;
+            foreach (XElement ele in filteredMenus)
                 XmlSettingsProcessor.Log.Info("removing" + ele.Attribute("title"));
             // remove all elements which contain a filterValue of the list
-            enumerable.Remove();
+            filteredMenus.Remove();
         }
         public void GenerateSettings(IndividualizationProcessor individualizationProcessor, string individualisationOutFile)
         {

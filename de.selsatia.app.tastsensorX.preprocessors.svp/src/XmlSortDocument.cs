@@ -120,7 +120,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                             _rootElement.Add(channel);
                             // Removed from the working list so the trailing loop does not add it a
                             // second time.
-                            homeChannelsList.Remove(homeChannelsList.First(x => x.Attribute("Index").Value.ToString() == idValue));
+                            homeChannelsList.Remove(homeChannelsList.First(x => x.Attribute("Index").Value == idValue));
                         }
                         else
                         {
@@ -136,7 +136,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                         if (channel != null)
                         {
                             _rootElement.Add(channel);
-                            homeChannelsList.Remove(homeChannelsList.First(x => x.Attribute("Index").Value.ToString() == idValue));
+                            homeChannelsList.Remove(homeChannelsList.First(x => x.Attribute("Index").Value == idValue));
                         }
                         else
                         {
@@ -197,23 +197,23 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             string tindex = top.Attribute("Index").Value;
             // Picks the saved container whose index equals this container's Index attribute; with
             // no match, the order is left unchanged.
-            XElement indexList = sorted.FirstOrDefault(container => container.Element("index") != null && container.Element("index").Value == tindex);
+            XElement savedContainer = sorted.FirstOrDefault(container => container.Element("index") != null && container.Element("index").Value == tindex);
             
             // no sorted channels found, end method
-            if (indexList == null)
+            if (savedContainer == null)
             {
                 return top;
             }
 
             // All sorted Channels
-            foreach (XElement chV in indexList.Elements("channels"))
+            foreach (XElement savedChannel in savedContainer.Elements("channels"))
             {
                 // Saved channels whose index is absent from the container are skipped without
                 // counting an error.
                 try
                 {
                     // Get index of Channel
-                    XElement cIndex = chV.Element("index");
+                    XElement cIndex = savedChannel.Element("index");
                     if (cIndex != null)
                     {
                         string index = cIndex.Value;
@@ -223,7 +223,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
                         if (channel != null)
                         {
                             // remove Channel from (unsorted) container list
-                            chList.Remove(chList.First(x => x.Attribute("Index").Value.ToString() == index));
+                            chList.Remove(chList.First(x => x.Attribute("Index").Value == index));
                             // add sorted Channel
                             finChannels.Add(channel);
                         }
@@ -253,7 +253,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             {
                 // SingleOrDefault throws on two matching elements, and an element missing the
                 // attribute throws NullReferenceException, which is not caught here.
-                return list.SingleOrDefault(x => x.Attribute(name).Value.ToString() == index);
+                return list.SingleOrDefault(x => x.Attribute(name).Value == index);
             }
             catch (InvalidOperationException)
             {
@@ -272,7 +272,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             {
                 // Matches only containers marked TopView="true"; a missing TopView attribute
                 // throws NullReferenceException.
-                return _listOfUnSortedContainer.SingleOrDefault(x => x.Attribute("Index").Value.ToString() == index && x.Attribute("TopView").Value.Equals("true"));
+                return _listOfUnSortedContainer.SingleOrDefault(x => x.Attribute("Index").Value == index && x.Attribute("TopView").Value.Equals("true"));
             }
             catch (InvalidOperationException)
             {
@@ -284,7 +284,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             try
             {
-                return _listOfUnSortedContainer.SingleOrDefault(x => x.Attribute("Index").Value.ToString() == index);
+                return _listOfUnSortedContainer.SingleOrDefault(x => x.Attribute("Index").Value == index);
             }
             catch (InvalidOperationException)
             {

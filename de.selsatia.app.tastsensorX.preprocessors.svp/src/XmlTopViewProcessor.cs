@@ -37,14 +37,14 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             }
 
             var worldElements = CreateWorldElements();
-            var addetElements = AddTopviewElements(worldElements);
+            var addedElements = AddTopviewElements(worldElements);
             // The home view is filled in priority order: world apps first, then folders, then
             // marked functions, each limited to the slots still free.
-            var freeSlots = _maxTopviewElements - addetElements;
+            var freeSlots = _maxTopviewElements - addedElements;
 
             var folderElements = CreateFolderElements(freeSlots);
-            addetElements = AddTopviewElements(folderElements);
-            freeSlots = freeSlots - addetElements;
+            addedElements = AddTopviewElements(folderElements);
+            freeSlots = freeSlots - addedElements;
 
             var topViewChannels = CreateTopviewChannels(freeSlots);
             // Marked functions get the slots that are left, but addFirst places them before the
@@ -140,7 +140,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
         {
             var topviewElements = new List<XElement>();
 
-            var topviewChannels = _configProcessor.GetTopViewCannelsWithContainerIndex().ToList();
+            var topviewChannels = _configProcessor.GetTopViewChannelsWithContainerIndex().ToList();
 
             for (int i = 0; i < topviewChannels.Count(); i++)
             {
