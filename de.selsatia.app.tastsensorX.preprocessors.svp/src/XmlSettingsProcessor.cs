@@ -181,7 +181,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
             // RTC menus get their temperature data points before rendering.
             foreach (var element in MenuConfig.Descendants("menu"))
             {
-                if ((string)element.Attribute("function") != null && (string)element.Attribute("function") == "rtc")
+                if ((string)element.Attribute("function") == "rtc")
                 {
                     AddTemperatureTag(element);
                 }

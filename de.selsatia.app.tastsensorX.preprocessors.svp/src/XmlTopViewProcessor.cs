@@ -142,7 +142,7 @@ namespace de.selsatia.app.tastsensorX.preprocessors.svp
 
             var topviewChannels = _configProcessor.GetTopViewChannelsWithContainerIndex().ToList();
 
-            for (int i = 0; i < topviewChannels.Count(); i++)
+            for (int i = 0; i < topviewChannels.Count; i++)
             {
                 if (i < freeSlots)
                 {
